@@ -74,10 +74,10 @@ namespace ConsoleApp1
             catch (Exception exc) { return exc; }
 
             
-            DirectoryInfo dir = Directory.CreateDirectory(filePath + "\\" + file);
+            DirectoryInfo dir = Directory.CreateDirectory(filePath + Path.DirectorySeparatorChar + file);
             for (int i = 0; i < wavefr.WaveFormat.Channels; i++)
             {
-                using (StreamWriter writer = new StreamWriter(new FileStream(dir.FullName + "\\" + wavefr.WaveFormat.BitsPerSample + "_" + wavefr.WaveFormat.SampleRate + "_" + (i + 1) + "_" + (start + 1) + "_" + (end + 1) + ".csv", FileMode.Create, FileAccess.Write)))
+                using (StreamWriter writer = new StreamWriter(new FileStream(dir.FullName + Path.DirectorySeparatorChar + wavefr.WaveFormat.BitsPerSample + "_" + wavefr.WaveFormat.SampleRate + "_" + (i + 1) + "_" + (start + 1) + "_" + (end + 1) + ".csv", FileMode.Create, FileAccess.Write)))
                 {
                     foreach (var item in SamplesInCSV[i])
                     {
@@ -98,15 +98,15 @@ namespace ConsoleApp1
                 end = mp3Samples.Length - 1;
                 start = 0;
                 s1 = start + 1;
-                s2 = end + 1;
+                s2 = mp3Samples.Length / mpfr.WaveFormat.Channels;
             }
             else
             {
                 s1 = start + 1;
                 s2 = end + 1;
-                start *= 2;
-                start -= (mpfr.WaveFormat.Channels - 1);
-                end *= 2;
+                start *= mpfr.WaveFormat.Channels;
+                end *= mpfr.WaveFormat.Channels;
+                end += (mpfr.WaveFormat.Channels - 1);
             }
             List<List<object>[]> SamplesInCSV = new List<List<object>[]>();
             for (int i = 0; i < mpfr.WaveFormat.Channels; i++)
@@ -133,10 +133,10 @@ namespace ConsoleApp1
             }
             catch (Exception exc) { return exc; }
 
-            DirectoryInfo dir = Directory.CreateDirectory(filePath + "\\" + file);
+            DirectoryInfo dir = Directory.CreateDirectory(filePath + Path.DirectorySeparatorChar + file);
             for (int i = 0; i < mpfr.WaveFormat.Channels; i++)
             {
-                using (StreamWriter writer = new StreamWriter(new FileStream(dir.FullName + "\\" + mpfr.WaveFormat.BitsPerSample + "_" + mpfr.WaveFormat.SampleRate + "_" + (i + 1) + "_" + s1.ToString() + "_" + s2.ToString() + ".csv", FileMode.Create, FileAccess.Write)))
+                using (StreamWriter writer = new StreamWriter(new FileStream(dir.FullName + Path.DirectorySeparatorChar + mpfr.WaveFormat.BitsPerSample + "_" + mpfr.WaveFormat.SampleRate + "_" + (i + 1) + "_" + s1.ToString() + "_" + s2.ToString() + ".csv", FileMode.Create, FileAccess.Write)))
                 {
                     foreach (var item in SamplesInCSV[i])
                     {
